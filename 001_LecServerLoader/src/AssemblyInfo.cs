@@ -14,6 +14,7 @@ using System.Security.Permissions;
 [assembly: AssemblyCulture("")]
 
 [assembly: ComVisible(false)]
+[assembly: InternalsVisibleTo("Tests")]
 [assembly: SecurityPermission(SecurityAction.RequestMinimum, UnmanagedCode = true)]
 
 [assembly: Guid("e64d626a-54f7-4b0e-8cd8-b6aa1c2024dc")]

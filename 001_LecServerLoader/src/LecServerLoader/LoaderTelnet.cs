@@ -1,5 +1,6 @@
 using System;
 using De.Mud.Telnet;
+using CalriNoLecSupport;
 
 
 namespace LecServerLoader

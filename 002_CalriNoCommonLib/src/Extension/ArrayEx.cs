@@ -3,12 +3,14 @@ using System.Text;
 
 namespace CalriNo.CommonLib.Extension
 {
-	public class ArrayEx
+	public static class ArrayEx
 	{
 		public static bool CompareTo(byte[] pbCmp1, byte[] pbCmp2)
 		{
 			if (pbCmp1.Length != pbCmp2.Length)
 				return false;
+			if (pbCmp1.Length == 0)
+				return true;
 
 			return CompareTo(pbCmp1, 0 , pbCmp2, 0, pbCmp1.Length);
 		}
@@ -62,13 +64,13 @@ namespace CalriNo.CommonLib.Extension
 			return true;
 		}
 
-		public static int ValueLength(byte[] pbCmp, int piCmpStart, int piLength)
+		public static int ValueLength(this byte[] pbCmp, int piCmpStart, int piLength)
 		{
 			//Default, unicode
 			return ValueLength(pbCmp, piCmpStart, piLength, Encoding.Unicode);
 		}
 
-		public static int ValueLength(byte[] pbCmp, int piCmpStart, int piLength, Encoding poType)
+		public static int ValueLength(this byte[] pbCmp, int piCmpStart, int piLength, Encoding poType)
 		{
 			int iCmpIndex;
 			int iBytesOfChar = poType.GetMaxByteCount(1);

@@ -65,7 +65,7 @@ namespace CalriNo.CommonLib.Protocol
             TickleFrequency = BitConverter.ToSingle(pbPacketStream, i); i += 4;
 
             TickleWidth2 = BitConverter.ToInt32(pbPacketStream, i); i += 4;
-            TickleFrequency2 = BitConverter.ToInt32(pbPacketStream, i); i += 4;
+            TickleFrequency2 = BitConverter.ToSingle(pbPacketStream, i); i += 4;
             MinDutyCycle = BitConverter.ToInt32(pbPacketStream, i); i += 4;
             MaxDutyCycle = BitConverter.ToInt32(pbPacketStream, i); i += 4;
             LaserType = BitConverter.ToInt32(pbPacketStream, i); i += 4;
@@ -114,7 +114,7 @@ namespace CalriNo.CommonLib.Protocol
             // hold text.
             for (int j = 0; j < 20; ++j)
             {
-                iValueLen = pbPacketStream.ValueLength(i, 256);
+                iValueLen = pbPacketStream.ValueLength(i, 256, Encoding.ASCII);
                 byte[] byteInit = new byte[iValueLen];
                 Array.Copy(pbPacketStream, i, byteInit, 0, iValueLen);
                 InitStrings[j] = byteInit; i += 256;
@@ -122,7 +122,7 @@ namespace CalriNo.CommonLib.Protocol
 
             for (int j = 0; j < 10; ++j)
             {
-                iValueLen = pbPacketStream.ValueLength(i, 256);
+                iValueLen = pbPacketStream.ValueLength(i, 256, Encoding.ASCII);
                 byte[] byteDeinit = new byte[iValueLen];
                 Array.Copy(pbPacketStream, i, byteDeinit, 0, iValueLen);
                 DeinitStrings[j] = byteDeinit; i += 256;
@@ -1050,18 +1050,18 @@ namespace CalriNo.CommonLib.Protocol
 
             // Only the first init and deinit slots are kept in the configuration file. The
             // remaining slots exist only in the binary block.
-            String strInitString = InitStrings[0] as String;
+            String strInitString = Encoding.ASCII.GetString((byte[])InitStrings[0]);
             iRetVal = IniFile.GetPrivateProfileString("INTERLOCKS", "initstring", ((strInitString == null) ? "" : strInitString), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
-                InitStrings[0] = strTemp.ToString();
+                InitStrings[0] = Encoding.ASCII.GetBytes(strTemp.ToString());
             }
 
-            strInitString = DeinitStrings[0] as String;
+            strInitString = Encoding.ASCII.GetString((byte[])DeinitStrings[0]);
             iRetVal = IniFile.GetPrivateProfileString("INTERLOCKS", "deinitstring", ((strInitString == null) ? "" : strInitString), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
-                DeinitStrings[0] = strTemp.ToString();
+                DeinitStrings[0] = Encoding.ASCII.GetBytes(strTemp.ToString());
             }
 
             iRetVal = IniFile.GetPrivateProfileString("INTERLOCKS", "file", InterlockTxtFile, strTemp, MAX_PATH, pstrFileName);
@@ -1179,10 +1179,10 @@ namespace CalriNo.CommonLib.Protocol
             IniFile.WritePrivateProfileString("INTERLOCKS", "delimiter", Delimiter, pstrFileName);
             IniFile.WritePrivateProfileString("INTERLOCKS", "baudrate", BaudRate.ToString(), pstrFileName);
 
-            String strInitString = InitStrings[0] as String;
+            String strInitString = Encoding.ASCII.GetString((byte[])InitStrings[0]);
             IniFile.WritePrivateProfileString("INTERLOCKS", "initstring", ((strInitString == null) ? "" : strInitString), pstrFileName);
 
-            strInitString = DeinitStrings[0] as String;
+            strInitString = Encoding.ASCII.GetString((byte[])DeinitStrings[0]);
             IniFile.WritePrivateProfileString("INTERLOCKS", "deinitstring", ((strInitString == null) ? "" : strInitString), pstrFileName);
 
             IniFile.WritePrivateProfileString("INTERLOCKS", "file", InterlockTxtFile, pstrFileName);
