@@ -17,6 +17,7 @@ namespace CalriNo.FTP
 	{
 		private FtpClient m_oClient;
 		private FtpListItem[] m_arListing;
+		private volatile bool m_bAbort;
 
 		public string LocalIPAddress { get; set; }
 		public string Hostname { get; set; }
@@ -129,7 +130,7 @@ namespace CalriNo.FTP
 		{
 			try
 			{
-				return m_oClient.DownloadFile(pstrLocal, pstrRemote, FtpLocalExists.Overwrite) == FtpStatus.Success;
+				return m_oClient.DownloadFile(pstrLocal, pstrRemote, FtpLocalExists.Overwrite, FtpVerify.None, CheckAbort) == FtpStatus.Success;
 			}
 			catch (Exception)
 			{
@@ -141,7 +142,7 @@ namespace CalriNo.FTP
 		{
 			try
 			{
-				return m_oClient.UploadFile(pstrLocal, pstrRemote, FtpRemoteExists.Overwrite) == FtpStatus.Success;
+				return m_oClient.UploadFile(pstrLocal, pstrRemote, FtpRemoteExists.Overwrite, false, FtpVerify.None, CheckAbort) == FtpStatus.Success;
 			}
 			catch (Exception)
 			{
@@ -150,12 +151,17 @@ namespace CalriNo.FTP
 		}
 
 		/// <summary>
-		/// Cuts a transfer under way, from another thread, by closing the connection.
+		/// Cuts a transfer under way, from another thread: its next progress report fails it.
 		/// </summary>
 		public void Abort()
 		{
-			if (m_oClient != null)
-				m_oClient.Dispose();
+			m_bAbort = true;
+		}
+
+		private void CheckAbort(FtpProgress poProgress)
+		{
+			if (m_bAbort)
+				throw new OperationCanceledException("FTP transfer aborted");
 		}
 
 		public void Disconnect()
