@@ -80,6 +80,8 @@ namespace Tests
 			Assert.Equal((uint)Server.mErrs.ERR_TARGET_FILE_NOT_FOUND, ftp.MoveFile(strLocal, "lec2.out", (int)LoaderFTP.RemoteLocation.Firmware, true, true));
 			Assert.Equal((uint)Server.mErrs.ERR_UNKNOWN_DIR, ftp.MoveFile(strLocal, "lec.out", (int)LoaderFTP.RemoteLocation.Server2, true, true));
 			Assert.Equal((uint)Server.mErrs.ERR_UNKNOWN_DIR, ftp.MoveFile(strLocal, "lec.out", (int)LoaderFTP.RemoteLocation.Drive, false, true));
+			ftp.Authenticate(ControllerFixture.User, "wrong");
+			Assert.Equal((uint)Server.mErrs.ERR_UNABLE_TO_CONNECT, ftp.MoveFile(strLocal, "lec.out", (int)LoaderFTP.RemoteLocation.Firmware, false, true));
 			Assert.Equal("old", File.ReadAllText(m_oController.DiskPath("Disk/lec.out")));
 			Assert.Equal("new", File.ReadAllText(strLocal));
 		}
