@@ -180,14 +180,10 @@ namespace LecServerLoader
 			foreach (string strFile in Directory.GetFiles(pstrNewServer))
 			{
 				string strName = Path.GetFileName(strFile);
-				uint uiResult;
-				if (strName == "lec.out")
-					uiResult = m_oLoaderFTP.MoveFile(strFile, strName, (int)LoaderFTP.RemoteLocation.Firmware, false, true);
-				else if (strName == "LocalMgr.exe")	// TelnetStartNewServer renames it back
-					uiResult = m_oLoaderFTP.MoveFile(strFile, "LocalMgrX.exe", (int)LoaderFTP.RemoteLocation.Server, false, true);
-				else
-					uiResult = m_oLoaderFTP.MoveFile(strFile, strName, (int)LoaderFTP.RemoteLocation.Server, false, true);
-				if (Failed(uiResult, "uploading " + strName))
+				// TelnetStartNewServer renames LocalMgrX.exe back to LocalMgr.exe
+				string strRemote = (strName == "LocalMgr.exe") ? "LocalMgrX.exe" : strName;
+				LoaderFTP.RemoteLocation location = (strName == "lec.out") ? LoaderFTP.RemoteLocation.Firmware : LoaderFTP.RemoteLocation.Server;
+				if (Failed(m_oLoaderFTP.MoveFile(strFile, strRemote, (int)location, false, true), "uploading " + strName))
 					return;
 			}
 			foreach (string strFile in Directory.GetFiles(Path.Combine(pstrNewServer, "Config"), "*.xml"))
