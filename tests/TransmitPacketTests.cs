@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using CalriNo.CommonLib.Protocol;
 using Xunit;
@@ -26,9 +27,15 @@ namespace Tests
 		}
 
 		[Fact]
-		public void StreamWithoutTheMarkLeavesTheDefaults()
+		public void ShortOrUnmarkedStreamLeavesTheDefaults()
 		{
 			byte[] stream = new TransmitPacket { Opcode = 9, Address = IPAddress.Parse("1.2.3.4") }.ToBytes();
+			// Cut inside the request address: the fields before it are read
+			TransmitPacket cut = new TransmitPacket(stream.Take(18).ToArray());
+			Assert.Equal(IPAddress.Parse("1.2.3.4"), cut.Address);
+			Assert.Null(cut.RequestAddress);
+			Assert.Equal(0u, cut.Opcode);
+
 			stream[0] = (byte)'X';
 
 			TransmitPacket parsed = new TransmitPacket(stream);

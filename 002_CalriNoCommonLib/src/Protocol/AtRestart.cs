@@ -66,7 +66,7 @@ namespace CalriNo.CommonLib.Protocol
 			
 			xmlReader.Close();
 			stringReader.Close();
-			return true;
+			return bRead;
 		}
 	}
 }

@@ -174,7 +174,7 @@ namespace CalriNo.CommonLib.Protocol
 			poWrite.WriteWhitespace("\r\n" + strIndent + '\t');
 			poWrite.WriteElementString("MotfEncoderCal", MotfEncoderCal.ToString(usCulture));
 			poWrite.WriteWhitespace("\r\n" + strIndent + '\t');
-			poWrite.WriteElementString("MotfCalGain", MotfCalGain.ToString());
+			poWrite.WriteElementString("MotfCalGain", MotfCalGain.ToString(usCulture));
 			poWrite.WriteWhitespace("\r\n" + strIndent + '\t');
 			poWrite.WriteElementString("MotfMode", MotfMode.ToString());
 			poWrite.WriteWhitespace("\r\n" + strIndent + '\t');

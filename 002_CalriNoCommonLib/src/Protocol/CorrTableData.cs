@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Text;
+using System.Globalization;
 using CalriNo.CommonLib.General;
 
 namespace CalriNo.CommonLib.Protocol
@@ -52,9 +53,9 @@ namespace CalriNo.CommonLib.Protocol
             foreach (Point3D point in CorrectOffsets)
             {
                 if (strX.Length == 0)
-                    strX.Append(point.X.ToString());
+                    strX.Append(point.X.ToString(CultureInfo.InvariantCulture));
                 else
-                    strX.Append("," + point.X.ToString());
+                    strX.Append("," + point.X.ToString(CultureInfo.InvariantCulture));
             }
             poWrite.WriteElementString("x-axis", strX.ToString());
             poWrite.WriteWhitespace("\r\n" + strIndent + '\t');
@@ -63,9 +64,9 @@ namespace CalriNo.CommonLib.Protocol
             foreach (Point3D point in CorrectOffsets)
             {
                 if (strY.Length == 0)
-                    strY.Append(point.Y.ToString());
+                    strY.Append(point.Y.ToString(CultureInfo.InvariantCulture));
                 else
-                    strY.Append("," + point.Y.ToString());
+                    strY.Append("," + point.Y.ToString(CultureInfo.InvariantCulture));
             }
             poWrite.WriteElementString("y-axis", strY.ToString());
             poWrite.WriteWhitespace("\r\n" + strIndent + '\t');
@@ -74,9 +75,9 @@ namespace CalriNo.CommonLib.Protocol
             foreach (Point3D point in CorrectOffsets)
             {
                 if (strZ.Length == 0)
-                    strZ.Append(point.Z.ToString());
+                    strZ.Append(point.Z.ToString(CultureInfo.InvariantCulture));
                 else
-                    strZ.Append("," + point.Z.ToString());
+                    strZ.Append("," + point.Z.ToString(CultureInfo.InvariantCulture));
             }
             poWrite.WriteElementString("z-axis", strZ.ToString());
 
@@ -100,6 +101,9 @@ namespace CalriNo.CommonLib.Protocol
 
             CorrTableData specData = obj as CorrTableData;
             if (specData == null)
+                return false;
+
+            if (TotalPoints != specData.TotalPoints)
                 return false;
 
             for (int i = 0; i < TotalPoints; i++)

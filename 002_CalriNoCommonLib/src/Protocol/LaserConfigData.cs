@@ -45,7 +45,7 @@ namespace CalriNo.CommonLib.Protocol
             LaserOn2High = BitConverter.ToBoolean(pbPacketStream, i); i += 1;
             // This field takes four bytes in the block, unlike the one-byte boolean flags around
             // it.
-            LaserOn2Cfg = pbPacketStream[i]; i += 4;
+            LaserOn2Cfg = BitConverter.ToInt32(pbPacketStream, i); i += 4;
             LaserPowerMode = BitConverter.ToBoolean(pbPacketStream, i); i += 1;
             LaserMOD1High = BitConverter.ToBoolean(pbPacketStream, i); i += 1;
             LaserMOD2High = BitConverter.ToBoolean(pbPacketStream, i); i += 1;
@@ -296,13 +296,13 @@ namespace CalriNo.CommonLib.Protocol
             for (int i = 0; i < InitStrings.Count; i++)
             {
                 byte[] b = (byte[])(InitStrings[i]);
-                hash = 37 * hash + b.GetHashCode();
+                hash = 37 * hash + BitConverter.ToString(b).GetHashCode();
             }
 
             for (int i = 0; i < DeinitStrings.Count; i++)
             {
                 byte[] b = (byte[])(DeinitStrings[i]);
-                hash = 37 * hash + b.GetHashCode();
+                hash = 37 * hash + BitConverter.ToString(b).GetHashCode();
             }
 
             for (int i = 0; i < CorrTable.Count; i++)
@@ -937,7 +937,7 @@ namespace CalriNo.CommonLib.Protocol
             LaserType = IniFile.GetPrivateProfileInt("LASER", "type", LaserType, pstrFileName);
             LaserPowerMap = IniFile.GetPrivateProfileInt("CONFIG", "laserpowermap", LaserPowerMap, pstrFileName);
 
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "minfrequency", MinFrequency.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "minfrequency", MinFrequency.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 // Floats in the file are parsed with en-US rules to match the en-US formatting
@@ -945,19 +945,19 @@ namespace CalriNo.CommonLib.Protocol
                 MinFrequency = Convert.ToSingle(strTemp.ToString(), usCulture);
             }
 
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "maxfrequency", MaxFrequency.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "maxfrequency", MaxFrequency.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 MaxFrequency = Convert.ToSingle(strTemp.ToString(), usCulture);
             }
 
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "minwatts", MinWatts.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "minwatts", MinWatts.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 MinWatts = Convert.ToSingle(strTemp.ToString(), usCulture);
             }
 
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "maxwatts", MaxWatts.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "maxwatts", MaxWatts.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 MaxWatts = Convert.ToSingle(strTemp.ToString(), usCulture);
@@ -970,13 +970,13 @@ namespace CalriNo.CommonLib.Protocol
             MaxBits = IniFile.GetPrivateProfileInt("CONFIG", "maxbits", MaxBits, pstrFileName);
             this.InitBits = IniFile.GetPrivateProfileInt("CONFIG", "initbits", InitBits, pstrFileName);
 
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "minvolts", MinVolts.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "minvolts", MinVolts.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 MinVolts = Convert.ToSingle(strTemp.ToString(), usCulture);
             }
 
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "maxvolts", MaxVolts.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "maxvolts", MaxVolts.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 MaxVolts = Convert.ToSingle(strTemp.ToString(), usCulture);
@@ -997,14 +997,14 @@ namespace CalriNo.CommonLib.Protocol
             FpsWidth = IniFile.GetPrivateProfileInt("CONFIG", "fps", FpsWidth, pstrFileName);
             TickleWidth = IniFile.GetPrivateProfileInt("CONFIG", "ticklewidth", this.TickleWidth, pstrFileName);
 
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "ticklefrequency", TickleFrequency.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "ticklefrequency", TickleFrequency.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 TickleFrequency = Convert.ToSingle(strTemp.ToString(), usCulture);
             }
 
             TickleWidth2 = IniFile.GetPrivateProfileInt("CONFIG", "ticklewidth2", TickleWidth2, pstrFileName);
-            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "ticklefrequency2", TickleFrequency2.ToString(), strTemp, MAX_PATH, pstrFileName);
+            iRetVal = IniFile.GetPrivateProfileString("CONFIG", "ticklefrequency2", TickleFrequency2.ToString(usCulture), strTemp, MAX_PATH, pstrFileName);
             if (0 != iRetVal)
             {
                 TickleFrequency2 = Convert.ToSingle(strTemp.ToString(), usCulture);

@@ -45,13 +45,13 @@ namespace CalriNo.CommonLib.Protocol
 				return;
 			i += Protocol.Length; // 4
 
-			if (i >= pbPacketStream.Length)
+			if (i + 4 > pbPacketStream.Length)
 				return;
 
 			m_uiProtocolVersion	= BitConverter.ToUInt32(pbPacketStream, i);
 			i += 4;
 
-			if (i >= pbPacketStream.Length)
+			if (i + 4 > pbPacketStream.Length)
 				return;
 
 			string strAddr = "{0}.{1}.{2}.{3}";
@@ -61,7 +61,7 @@ namespace CalriNo.CommonLib.Protocol
 			m_ipAddress = System.Net.IPAddress.Parse(strIPAddress);
 			i += TransmitPacket.IPLength; // 8
 
-			if (i >= pbPacketStream.Length)
+			if (i + 4 > pbPacketStream.Length)
 				return;
 			string strReq = "{0}.{1}.{2}.{3}";
 			string strIPReq = string.Format(strReq, 
@@ -71,13 +71,13 @@ namespace CalriNo.CommonLib.Protocol
 			m_ipRequestAddress = System.Net.IPAddress.Parse(strIPReq); // 8
 			i += 8;
 
-			if (i >= pbPacketStream.Length)
+			if (i + 4 > pbPacketStream.Length)
 				return;
 
       m_uiOpcode = (uint)(BitConverter.ToInt32(pbPacketStream, i));
 			i += 4;
 
-			if (i >= pbPacketStream.Length)
+			if (i + 4 > pbPacketStream.Length)
 				return;
 
       m_uiDataSize = (uint)(BitConverter.ToInt32(pbPacketStream, i));
