@@ -87,7 +87,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void MoveDirDownloadsLocalMgrXAsLocalMgr()
+		public void MoveDirDownloadsLocalMgrXAsLocalMgrAndUploadsAFolder()
 		{
 			m_oController.ResetDisk("Disk/LEC/LocalMgrX.exe", "manager", "Disk/LEC/LecLib.dll", "library");
 			LoaderFTP ftp = new LoaderFTP(ControllerFixture.NewForm());
@@ -98,6 +98,11 @@ namespace Tests
 			Assert.Equal("manager", File.ReadAllText(Path.Combine(strBackup, "LocalMgr.exe")));
 			Assert.Equal("library", File.ReadAllText(Path.Combine(strBackup, "LecLib.dll")));
 			Assert.False(File.Exists(Path.Combine(strBackup, "LocalMgrX.exe")));
+
+			// An upload sends the local folder's files, into a folder that it makes
+			Assert.Equal(OK, ftp.MoveDir(strBackup, (int)LoaderFTP.RemoteLocation.Fonts, false, false));
+			Assert.Equal("library", File.ReadAllText(m_oController.DiskPath("Disk/LEC/Fonts/LecLib.dll")));
+			Assert.Equal("manager", File.ReadAllText(m_oController.DiskPath("Disk/LEC/Fonts/LocalMgr.exe")));
 		}
 
 		[Fact]

@@ -74,7 +74,7 @@ class TelnetShell(socketserver.BaseRequestHandler):
         # Offer to echo and to suppress go-ahead, as a telnet server does; the answers are ignored.
         self.request.sendall(bytes([IAC, 251, 1, IAC, 251, 3]))
         self.send('EC1000 telnet shell\n')
-        if self.ctl.server_present() and not self.login():
+        if not self.login():
             return
         while True:
             self.send(self.prompt())

@@ -155,8 +155,9 @@ namespace LecServerLoader
 		/// </summary>
 		public uint ManageFiles(int targetLocation, string pstrCurrentStorageName, string pstrNewStorageName, uint puiActionType)
 		{
+			CalriNo.FTP.FtpConnection oClient = null;
 			try{
-				CalriNo.FTP.FtpConnection oClient = new CalriNo.FTP.FtpConnection();
+				oClient = new CalriNo.FTP.FtpConnection();
 				oClient.LocalIPAddress = oForm1.LocalIPAddress;
 				oClient.Hostname = oForm1.TargetIPAddress;
 				oClient.Username = strUsername;
@@ -173,7 +174,10 @@ namespace LecServerLoader
 				int i;
 				string remotePath = GetRemoteLocation(targetLocation);
 				if (remotePath.Length == 0)
+				{
+					oClient.Disconnect();
 					return (uint)Server.mErrs.ERR_UNKNOWN_DIR;
+				}
 
 				// The server reports its working directory with forward slashes, so it can be
 				// compared as an exact string with the converted path. Any difference counts as
@@ -255,6 +259,8 @@ namespace LecServerLoader
 			{
 				ECUtils.LogWrite("Loader.ManageFiles() - Exception =  " + oException.Message);
 				ECUtils.LogWrite(oException.ToString());
+				if (oClient != null)
+					oClient.Disconnect();
 			}
 			// fall through
 			return (uint)Server.mErrs.ERR_UNABLE_TO_EXECUTE_COMMAND;
@@ -442,8 +448,9 @@ namespace LecServerLoader
 
 
 		/// <summary>
-		/// Moves every plain file in the remote folder. A download writes into pstrLocalPath. The
-		/// result reflects the final file only.
+		/// A download moves every plain file in the remote folder into pstrLocalPath; an upload
+		/// moves every file in pstrLocalPath into the remote folder. The result reflects the final
+		/// file only.
 		/// </summary>
 		public uint MoveDir(string pstrLocalPath, int targetLocation, 
 							 bool pbDownload, bool pbOverwrite)
@@ -561,13 +568,6 @@ namespace LecServerLoader
 								oForm1.progressBar1.PerformStep();
 								oForm1.Refresh();
 							}
-							else
-							{
-								// UPLOAD
-								bRet = oClient.UploadFile(pstrLocalPath, oFileDirInfo[i].FileTitle);
-								if (bRet)
-									ECUtils.LogWrite("SUCCESS UpLoading file: " + oClient.WorkDir + "/" + oFileDirInfo[i].FileTitle);
-							}
 						}
 					}
 				}
@@ -592,6 +592,17 @@ namespace LecServerLoader
 					moveFileConnection = null;
 					oForm1.DisplayMsg("ERROR: FTP files to download do not exist in target.");
 					return (uint)Server.mErrs.ERR_TARGET_FILE_NOT_FOUND;
+				}
+			}
+
+			if (!pbDownload)
+			{
+				// UPLOAD
+				foreach (string strLocalFile in Directory.GetFiles(pstrLocalPath))
+				{
+					bRet = oClient.UploadFile(strLocalFile, Path.GetFileName(strLocalFile));
+					if (bRet)
+						ECUtils.LogWrite("SUCCESS UpLoading file: " + oClient.WorkDir + "/" + Path.GetFileName(strLocalFile));
 				}
 			}
 

@@ -73,6 +73,7 @@ namespace LecServerLoader
                     if (strTargetIPAddress.CompareTo(strTelRcv.Substring(iIndex, iLength)) != 0)
                     {
                         ECUtils.LogWrite(strTargetIPAddress + " Static IP address setting failed. '" + strTelRcv.Substring(iIndex, iLength) + "'");
+                        t.Disconnect();
                         return (false);
                     }
                     else
@@ -129,6 +130,13 @@ namespace LecServerLoader
                 bTelnetData = false;
                 t.Receive();
                 WaitforEcho(2);
+
+                bTelnetEcho = false;
+                t.Send(strUsername + t.CRLF);
+                WaitforEcho(2);
+                t.Send(strPassword + t.CRLF);
+                WaitforEcho(2);
+                bTelnetEcho = true;
 
                 t.Send("CD Disk/LEC" + t.CRLF);
                 WaitforEcho(2);
