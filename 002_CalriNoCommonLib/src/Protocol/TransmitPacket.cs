@@ -9,7 +9,7 @@ namespace CalriNo.CommonLib.Protocol
 		public const int  IPLength = 8;
 		public const string TransmitIdentify = "LECt";																		// 4
 		public readonly byte[] Protocol = (new ASCIIEncoding().GetBytes(TransmitIdentify));// 4
-		public static int FixedPacketSize = TransmitIdentify.Length + 4 + 8 + 8 + 4 + 4;
+		public static int FixedPacketSize = TransmitIdentify.Length + 4 + IPLength + IPLength + 4 + 4;
         public byte[] Data;
 
 		uint   m_uiProtocolVersion;
@@ -59,7 +59,7 @@ namespace CalriNo.CommonLib.Protocol
 				Convert.ToInt32(pbPacketStream[i]), Convert.ToInt32(pbPacketStream[i+1]), 
 				Convert.ToInt32(pbPacketStream[i+2]), Convert.ToInt32(pbPacketStream[i+3]));
 			m_ipAddress = System.Net.IPAddress.Parse(strIPAddress);
-			i += TransmitPacket.IPLength; // 8
+			i += IPLength; // 8
 
 			if (i + 4 > pbPacketStream.Length)
 				return;
@@ -69,18 +69,18 @@ namespace CalriNo.CommonLib.Protocol
 				Convert.ToInt32(pbPacketStream[i+2]), Convert.ToInt32(pbPacketStream[i+3]));
 
 			m_ipRequestAddress = System.Net.IPAddress.Parse(strIPReq); // 8
-			i += 8;
+			i += IPLength;
 
 			if (i + 4 > pbPacketStream.Length)
 				return;
 
-      m_uiOpcode = (uint)(BitConverter.ToInt32(pbPacketStream, i));
+      m_uiOpcode = BitConverter.ToUInt32(pbPacketStream, i);
 			i += 4;
 
 			if (i + 4 > pbPacketStream.Length)
 				return;
 
-      m_uiDataSize = (uint)(BitConverter.ToInt32(pbPacketStream, i));
+      m_uiDataSize = BitConverter.ToUInt32(pbPacketStream, i);
       i += 4;
 
       if (i >= pbPacketStream.Length)
@@ -129,11 +129,11 @@ namespace CalriNo.CommonLib.Protocol
 		{
 			byte[] arbyteProtocolVersion = BitConverter.GetBytes(m_uiProtocolVersion);
 
-			byte[] arbyteAddress = new byte[8];
+			byte[] arbyteAddress = new byte[IPLength];
 			if (m_ipAddress != null)
 				arbyteAddress = m_ipAddress.GetAddressBytes();
 
-			byte[] arbyteRequestAddress = new byte[8];
+			byte[] arbyteRequestAddress = new byte[IPLength];
 			if (m_ipRequestAddress != null)
 			  arbyteRequestAddress = m_ipRequestAddress.GetAddressBytes();
 
@@ -143,9 +143,9 @@ namespace CalriNo.CommonLib.Protocol
 			byte[] arTransmitPkt = new byte[Protocol.Length 
 				+ arbyteProtocolVersion.Length
 				+ arbyteAddress.Length 
-				+ ((arbyteAddress.Length < 8)?(8-arbyteAddress.Length):0)
+				+ ((arbyteAddress.Length < IPLength)?(IPLength-arbyteAddress.Length):0)
 				+ arbyteRequestAddress.Length 
-				+ ((arbyteRequestAddress.Length < 8)?(8-arbyteRequestAddress.Length):0)
+				+ ((arbyteRequestAddress.Length < IPLength)?(IPLength-arbyteRequestAddress.Length):0)
 				+ arbyteOpcode.Length
 				+ arbyteDataSize.Length
         + (Data!=null?Data.Length:0)
@@ -160,13 +160,13 @@ namespace CalriNo.CommonLib.Protocol
 
 			Array.Copy(arbyteAddress, 0, arTransmitPkt, iIndex, arbyteAddress.Length);
 			iIndex += arbyteAddress.Length;
-			if (arbyteAddress.Length < 8)	// For Pad 8 bytes
-				iIndex += 8 - arbyteAddress.Length;
+			if (arbyteAddress.Length < IPLength)	// For Pad 8 bytes
+				iIndex += IPLength - arbyteAddress.Length;
 
 			Array.Copy(arbyteRequestAddress, 0, arTransmitPkt, iIndex, arbyteRequestAddress.Length);
 			iIndex += arbyteRequestAddress.Length;
-			if (arbyteRequestAddress.Length < 8) // For Pad 8 bytes
-				iIndex += 8 - arbyteRequestAddress.Length;
+			if (arbyteRequestAddress.Length < IPLength) // For Pad 8 bytes
+				iIndex += IPLength - arbyteRequestAddress.Length;
 
 			Array.Copy(arbyteOpcode, 0, arTransmitPkt, iIndex, arbyteOpcode.Length);
 			iIndex += arbyteOpcode.Length;
