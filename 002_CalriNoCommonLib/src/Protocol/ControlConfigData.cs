@@ -146,7 +146,7 @@ namespace CalriNo.CommonLib.Protocol
 
 		public string ToXMLHeader()
 		{
-			return XmlHelper.ToXMLHeader(this); ;
+			return XmlHelper.ToXMLHeader(this);
 		}
 
 		public string ToXMLFooter()

@@ -33,7 +33,7 @@ namespace CalriNo.CommonLib.Protocol
         /// </summary>
         public string ToXMLHeader()
         {
-            return XmlHelper.ToXMLHeader(this); ;
+            return XmlHelper.ToXMLHeader(this);
         }
 
         /// <summary>

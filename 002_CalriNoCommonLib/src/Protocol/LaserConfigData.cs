@@ -420,10 +420,10 @@ namespace CalriNo.CommonLib.Protocol
                 bytEnableTimeout.Length +
                 bytLaserTiming.Length +
                 bytLaserModDelay.Length +
-                256 + // m_nLaserName
-                256 + // m_nLineEnd
-                256 + // m_nDelimiter
-                256 + // m_nInterlockTxtFile
+                256 + // m_byteLaserName
+                256 + // m_byteLineEnd
+                256 + // m_byteDelimiter
+                256 + // m_byteInterlockTxtFile
                 (20 * 256) + // 20 Init Strings
                 (10 * 256)   // 10 Deinit Strings
             ];
@@ -839,7 +839,6 @@ namespace CalriNo.CommonLib.Protocol
                 return "";
 
             // Locate the first file with the desired lasername in the laser cfg file 
-            String strLaserFile;
             foreach (String strFileName in strLaserFiles)  // Loop through List with foreach
             {
                 IniFile iniLaserCfg = new IniFile(strFileName);
@@ -847,8 +846,7 @@ namespace CalriNo.CommonLib.Protocol
 
                 if (0 == strLocalName.CompareTo(pstrDisplayName))
                 {
-                    strLaserFile = Path.GetFileName(strFileName);
-                    return strLaserFile;
+                    return Path.GetFileName(strFileName);
                 }
             }
 
@@ -1021,7 +1019,7 @@ namespace CalriNo.CommonLib.Protocol
             // Only the exact value "%" selects percent mode. Any other value, including an empty
             // one, selects watts.
             iRetVal = IniFile.GetPrivateProfileString("DISPLAY", "laserpowerunits", WattsFlag ? "" : "%", strTemp, MAX_PATH, pstrFileName);
-            WattsFlag = !(0 == (strTemp.ToString()).CompareTo("%"));
+            WattsFlag = !(0 == strTemp.ToString().CompareTo("%"));
 
             LaserEnableHigh = 0 != IniFile.GetPrivateProfileInt("CONFIG", "laserenableactivehigh", LaserEnableHigh ? 1 : 0, pstrFileName);
             LaserOnHigh = 0 != IniFile.GetPrivateProfileInt("CONFIG", "lasergateactivehigh", LaserOnHigh ? 1 : 0, pstrFileName);
