@@ -108,7 +108,7 @@ public class ECBroadcast
 
             if (ret == 0)
             {
-                ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName.ToString() + "', 0x00000001)\n");
+                ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName + "', 0x00000001)\n");
 
                 // Read system info
                 ECUtils.ReadFromXML(strSysInfo, 0, "AVer", null, out strCurrServerVer);           
@@ -142,7 +142,7 @@ public class ECBroadcast
             ret = iA.getBroadcastData(piClientId, strECName, 0x00000007, out strStatInfo);
             if (ret == 0)
             {
-                ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName.ToString() + "', 0x00000007)\n");
+                ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName + "', 0x00000007)\n");
             }
             else
             {
