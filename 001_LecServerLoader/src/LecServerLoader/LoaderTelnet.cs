@@ -43,14 +43,7 @@ namespace LecServerLoader
                 t.Receive();
                 WaitforEcho(2);
 
-                // Echo capture is off while the username and password are sent. Only a placeholder
-                // line is logged, so the credentials never reach the log or strTelRcv.
-                bTelnetEcho = false;
-                t.Send(strUsername + t.CRLF);
-                WaitforEcho(2);
-                t.Send(strPassword + t.CRLF);
-                WaitforEcho(2);
-                bTelnetEcho = true;
+                Login();
 
                 // On a point-to-point link the target is first given a static address. Its reply
                 // is then checked before the server is stopped.
@@ -131,12 +124,7 @@ namespace LecServerLoader
                 t.Receive();
                 WaitforEcho(2);
 
-                bTelnetEcho = false;
-                t.Send(strUsername + t.CRLF);
-                WaitforEcho(2);
-                t.Send(strPassword + t.CRLF);
-                WaitforEcho(2);
-                bTelnetEcho = true;
+                Login();
 
                 t.Send("CD Disk/LEC" + t.CRLF);
                 WaitforEcho(2);
@@ -164,6 +152,18 @@ namespace LecServerLoader
 
             oForm1.WaitRestart(25);
             return (bSuccess);
+        }
+
+
+        private void Login() {
+            // Echo capture is off while the username and password are sent. Only a placeholder
+            // line is logged, so the credentials never reach the log or strTelRcv.
+            bTelnetEcho = false;
+            t.Send(strUsername + t.CRLF);
+            WaitforEcho(2);
+            t.Send(strPassword + t.CRLF);
+            WaitforEcho(2);
+            bTelnetEcho = true;
         }
 
 
